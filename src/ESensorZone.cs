@@ -1,0 +1,12 @@
+namespace MagnuM
+{
+    /// <summary>
+    /// Zones of sensor levels, with values taken from position.
+    /// </summary>
+    public enum ESensorZone
+    {
+        Main,
+        MainWithEngineRunning,
+        Warning
+    }
+}

@@ -1,0 +1,14 @@
+namespace MagnuM
+{
+	/// <summary>
+	/// Connection states of ITrackerService.
+	/// </summary>
+	public enum TrackerState
+	{
+		NotConnected,
+		Connecting,
+		Connected,
+		ConnectionError,
+		InvalidData
+	}
+}
