@@ -21,7 +21,7 @@ namespace MagnuM
 			});
 
 			MessagingCenter.Subscribe<Object, GoToAppSectionMessage> (this, GoToAppSectionMessage.Name, (sender, mess) => {
-				if(mess.Parameter == AppSection.Main){
+				if(mess.Parameter == AppSection.AlarmSystemsList){
 					// Send message for integration source page with main page 
 					var layersPage = GetSystemsListPage ();
 					// Goes through the main page message instead of setting MainPage directly, so

@@ -1,5 +1,7 @@
 using MagnuM.Core;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MagnuM.AppConfig))]
+
 namespace MagnuM
 {
 	/// <summary>

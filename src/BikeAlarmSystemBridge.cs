@@ -37,10 +37,10 @@ namespace MagnuM
 			// logi in
 			m_navi = DependencyService.Get<INaviService>(DependencyFetchTarget.NewInstance);
 			NOpResult result = await m_navi.LoginOrRegistrationAsync(id, pass);
-			if (result.State == EOpResultState.Success)
+			if (result.State == ENOpResultState.Succes)
 			{
 				var res = await m_navi.GetTrackerInfoAsync(base64);
-				if (res.State == EOpResultState.Success)
+				if (res.State == ENOpResultState.Succes)
 				{
 					GpsPoint last = new GpsPoint();
 					TrackerInfo navi = res.Result;

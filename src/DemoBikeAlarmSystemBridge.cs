@@ -58,28 +58,28 @@ namespace MagnuM
 
             switch (commamd)
             {
-                case EBikeCommands.BeaconMode:
+                case EBikeCommands.SetModeBeacon:
                     m_system.StateOff(EBikeState.PowerOff);
                     m_system.StateOff(EBikeState.ModeTracker);
                     m_system.StateOff(EBikeState.ModeProtection);
                     m_system.StateOn(EBikeState.ModeBeacon);
                     break;
 
-                case EBikeCommands.ProtectedMode:
+                case EBikeCommands.SetModeProtection:
                     m_system.StateOff(EBikeState.PowerOff);
                     m_system.StateOff(EBikeState.ModeTracker);
                     m_system.StateOff(EBikeState.ModeBeacon);
                     m_system.StateOn(EBikeState.ModeProtection);
                     break;
 
-                case EBikeCommands.TrackerMode:
+                case EBikeCommands.SetModeTracker:
                     m_system.StateOff(EBikeState.PowerOff);
                     m_system.StateOff(EBikeState.ModeProtection);
                     m_system.StateOff(EBikeState.ModeBeacon);
                     m_system.StateOn(EBikeState.ModeTracker);
                     break;
 
-                case EBikeCommands.Deactivate:
+                case EBikeCommands.PowerOff:
                     m_system.StateOff(EBikeState.ModeProtection);
                     m_system.StateOff(EBikeState.ModeBeacon);
                     m_system.StateOff(EBikeState.ModeTracker);
@@ -91,7 +91,7 @@ namespace MagnuM
                     ss.BeginDisconnect();
                     break;
 
-                case EBikeCommands.GpsRefresh:
+                case EBikeCommands.GoToMap:
                     MessagingCenter.Send<object, GoToAppSectionMessage>(this, GoToAppSectionMessage.Name, new GoToAppSectionMessage(AppSection.Map));
                     break;
             }            

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using Org.Json;
 
 namespace MagnuM
 { 
@@ -73,62 +72,61 @@ namespace MagnuM
             EMotoCommands cmd = (EMotoCommands)command;
             switch (cmd)
             {
-                case EMotoCommands.PROTECTION_ON:
+                case EMotoCommands.ProtectionOn:
                     {
                         m_system.ConnectionState = EAlarmSystemConnectionState.Connected;
                         m_system.StateOn<EMotoState>(EMotoState.Protection);
                         break;
                     }
-                case EMotoCommands.PROTECTION_OFF:
+                case EMotoCommands.ProtectionOff:
                     {
                         m_system.ConnectionState = EAlarmSystemConnectionState.Disconected;
                         if (m_system.StateIs<EMotoState>(EMotoState.Protection))
                             m_system.StateOff<EMotoState>(EMotoState.Protection);
                         break;
                     }
-                case EMotoCommands.AUTO_PROTECTION_OFF:
+                case EMotoCommands.CancelAutoSetProtection:
                     {
                         m_system.StateOff<EMotoState>(EMotoState.AutoSetProtection);
                         break;
                     }
-                case EMotoCommands.ALARM_ON:
+                case EMotoCommands.AlarmOn:
                     {
                         m_system.StateOn<EMotoState>(EMotoState.Alarm);
                         break;
                     }
-                case EMotoCommands.ALARM_OFF:
+                case EMotoCommands.AlarmOff:
                     {
                         m_system.StateOff<EMotoState>(EMotoState.Alarm);
                         break;
                     }
-                case EMotoCommands.ENGINE_ON:
+                case EMotoCommands.UnblockEngine:
                     {
-                        // ENGINE_ON clears the EngineBlocked flag and ENGINE_OFF sets it, so the
-                        // flag is the inverse of the command name.
+                        // UnblockEngine clears the EngineBlocked flag and BlockEngine sets it.
                         m_system.StateOff<EMotoState>(EMotoState.EngineBlocked);
                         break;
                     }
-                case EMotoCommands.ENGINE_OFF:
+                case EMotoCommands.BlockEngine:
                     {
                         m_system.StateOn<EMotoState>(EMotoState.EngineBlocked);
                         break;
                     }
-                case EMotoCommands.ADDITIONAL_CH_1_ON:
+                case EMotoCommands.AdditionalChannel_1_on:
                     {
                         m_system.StateOn<EMotoState>(EMotoState.AdditionalChannel_1);
                         break;
                     }
-                case EMotoCommands.ADDITIONAL_CH_1_OFF:
+                case EMotoCommands.AdditionalChannel_1_off:
                     {
                         m_system.StateOff<EMotoState>(EMotoState.AdditionalChannel_1);
                         break;
                     }
-                case EMotoCommands.ADDITIONAL_CH_2_ON:
+                case EMotoCommands.AdditionalChannel_2_on:
                     {
                         m_system.StateOn<EMotoState>(EMotoState.AdditionalChannel_2);
                         break;
                     }
-                case EMotoCommands.ADDITIONAL_CH_2_OFF:
+                case EMotoCommands.AdditionalChannel_2_off:
                     {
                         m_system.StateOff<EMotoState>(EMotoState.AdditionalChannel_2);
                         break;

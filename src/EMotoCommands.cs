@@ -2,7 +2,7 @@ namespace MagnuM
 {
     /// <summary>
     /// Commands take sequential values from Ping = 0 (ProtectionOn = 1, AdditionalChannel_2_off =
-    /// 13, SaveSensors = 32). They reach IAlarmSystemBridge and IProtocol as UInt64 values.
+    /// 13, SaveSensors = 28, Horn = 40). They reach IAlarmSystemBridge and IProtocol as UInt64 values.
     /// Inserting or reordering members therefore changes the numbers of every later command. These
     /// are not flags.
     /// </summary>
@@ -92,7 +92,7 @@ namespace MagnuM
         RequestCoordinatesFromGPS,
 
         /// <summary>
-        /// The sensor commands take values 25 to 28.
+        /// The sensor commands take values 21 to 24.
         /// </summary>
         SENS_SHOCK_W,
         SENS_SHOCK_M,
@@ -103,6 +103,19 @@ namespace MagnuM
         SENSLEVS,
 
         SavePhones,
-        SaveSensors
+        SaveSensors,
+
+        ProtectionMainOn,
+        ProtectionMainOff,
+        ApartionDistanceOn,
+        ApartionDistanceOff,
+        AlarmDataReset,
+        CanDataReset,
+        BatteryDataReset,
+        EngineMainOn,
+        Push,
+        SensorPush,
+        Signalization,
+        Horn
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MT3.Util;
-using MT3.Navi;
 
 namespace MagnuM
 {

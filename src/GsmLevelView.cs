@@ -1,5 +1,4 @@
 using System;
-using Android.App;
 using Xamarin.Forms;
 
 namespace MagnuM

@@ -308,47 +308,47 @@ namespace MagnuM
                 if (info == null) return;
                 var state = info.State;
                 // For MM350, each toggle slot offers the opposite of the current state. For
-                // example, if channel 1 is on, the slot offers Chan2Off.
+                // example, if channel 1 is on, the slot offers AdditionalChannel_1_off.
                 if (info.Info.Model == EAlarmSystemModel.MM350)
                 {
                     if (state.Is(EMotoState.AdditionalChannel_1))
                     {
-                        BottomLeftCommand = (ulong) EMotoCommands.Chan2Off;
+                        BottomLeftCommand = (ulong) EMotoCommands.AdditionalChannel_1_off;
                     }
                     else
                     {
-                        BottomLeftCommand = (ulong)EMotoCommands.Chan2On;
+                        BottomLeftCommand = (ulong)EMotoCommands.AdditionalChannel_1_on;
                     }
                     if (state.Is(EMotoState.AdditionalChannel_2))
                     {
-                        BottomRightCommand = (ulong)EMotoCommands.Chan3Off;
+                        BottomRightCommand = (ulong)EMotoCommands.AdditionalChannel_2_off;
                     }
                     else
                     {
-                        BottomRightCommand = (ulong) EMotoCommands.Chan3On;
+                        BottomRightCommand = (ulong) EMotoCommands.AdditionalChannel_2_on;
                     }
                     // The order sets the priority. Service mode wins over anti-hijack, then
                     // auto-set protection, then protection. The final branch catches every
                     // remaining state, so a central command is always assigned here.
                     if (state.Is(EMotoState.ServiceMode))
                     {
-                        CentralCommand = (ulong)EMotoCommands.AntiHijack;
+                        CentralCommand = (ulong)EMotoCommands.AhjOn;
                     }
                     else if (state.Is(EMotoState.Ahj))
                     {
-                        CentralCommand = (ulong)EMotoCommands.ProtecOff;
+                        CentralCommand = (ulong)EMotoCommands.ProtectionOff;
                     }
                     else if (state.Is(EMotoState.AutoSetProtection))
                     {
-                        CentralCommand = (ulong)EMotoCommands.Protect;
+                        CentralCommand = (ulong)EMotoCommands.CancelAutoSetProtection;
                     }
                     else if (state.Is(EMotoState.Protection))
                     {
-                        CentralCommand = (ulong)EMotoCommands.Unblock;
+                        CentralCommand = (ulong)EMotoCommands.ProtectionOff;
                     }
                     else if (!state.Is(EMotoState.Protection))
                     {
-                        CentralCommand = (ulong)EMotoCommands.Block;
+                        CentralCommand = (ulong)EMotoCommands.ProtectionOn;
                     }
                     if (state.Is(EMotoState.Alarm))
                     {
@@ -358,16 +358,16 @@ namespace MagnuM
                     {
                         TopLeftCommand = (ulong)EMotoCommands.AlarmOn;
                     }
-                    // When the engine is not blocked the slot offers EngineOn, and when it is
-                    // blocked it offers EngineOff. The sub-text converter maps these to the block
+                    // When the engine is not blocked the slot offers BlockEngine, and when it is
+                    // blocked it offers UnblockEngine. The sub-text converter maps these to the block
                     // and unblock captions.
                     if (!state.Is(EMotoState.EngineBlocked))
                     {
-                        TopRightCommand = (ulong) EMotoCommands.EngineOn;
+                        TopRightCommand = (ulong) EMotoCommands.BlockEngine;
                     }
                     else
                     {
-                        TopRightCommand = (ulong) EMotoCommands.EngineOff;
+                        TopRightCommand = (ulong) EMotoCommands.UnblockEngine;
                     }
                 }
                 else if (info.Info.Model == EAlarmSystemModel.MB250)
@@ -376,23 +376,23 @@ namespace MagnuM
                     // mode. The other slots are fixed.
                     if (!state.Is(EBikeState.ModeTracker))
                     {
-                        TopLeftCommand = (ulong) EBikeCommands.Lock2;
+                        TopLeftCommand = (ulong) EBikeCommands.SetModeTracker;
                     }
                     else
                     {
-                        TopLeftCommand = (ulong)EBikeCommands.Lock1;
+                        TopLeftCommand = (ulong)EBikeCommands.SetModeBeacon;
                     }
-                    TopRightCommand = (ulong) EBikeCommands.AntiLoss;
-                    CentralCommand = (ulong) EBikeCommands.Lock;
-                    BottomLeftCommand = (ulong) EBikeCommands.FindRing;
-                    BottomRightCommand = (ulong)EBikeCommands.EngineBlock;
+                    TopRightCommand = (ulong) EBikeCommands.SetModeBeacon;
+                    CentralCommand = (ulong) EBikeCommands.SetModeProtection;
+                    BottomLeftCommand = (ulong) EBikeCommands.GoToMap;
+                    BottomRightCommand = (ulong)EBikeCommands.PowerOff;
                 }
             }
         }
 
         /// <summary>
         /// This produces an image source name of the form "command_" plus the enum member name, for
-        /// example "command_Block". The same code value can name different members depending on the
+        /// example "command_ProtectionOn". The same code value can name different members depending on the
         /// model. Unknown models are read as EMotoCommands.
         /// </summary>
         private class CommandToImgConverter : IValueConverter
@@ -456,29 +456,29 @@ namespace MagnuM
                     var values = (EMotoCommands)value;
                     switch (values.ToString())
                     {
-                        case "Block":
+                        case "ProtectionOn":
                             str = AppResources.ProtectionOn;
                             break;
-                        case "Unblock":
+                        case "ProtectionOff":
                             str = AppResources.ProtectionOff;
                             break;
                         case "AlarmOff":
                         case "AlarmOn":
                             str = AppResources.Alarm;
                             break;
-                        case "EngineOff":
-                        case "EngineOn":
+                        case "UnblockEngine":
+                        case "BlockEngine":
                             str = AppResources.Engine;
                             break;
-                        case "Protect":
+                        case "CancelAutoSetProtection":
                             str = AppResources.CancelAutoSetProtection;
                             break;
-                        case "Chan2Off":
-                        case "Chan2On":
+                        case "AdditionalChannel_1_off":
+                        case "AdditionalChannel_1_on":
                             str = AppResources.AddChannel1;
                             break;
-                        case "Chan3Off":
-                        case "Chan3On":
+                        case "AdditionalChannel_2_off":
+                        case "AdditionalChannel_2_on":
                             str = AppResources.AddChannel2;
                             break;
                         default:
@@ -524,19 +524,19 @@ namespace MagnuM
                     switch (values.ToString())
                     {
                         case "AlarmOn":
-                        case "Chan2On":
-                        case "Chan3On":
+                        case "AdditionalChannel_1_on":
+                        case "AdditionalChannel_2_on":
                             str = AppResources.OnCommandSubText;
                             break;
                         case "AlarmOff":
-                        case "Chan2Off":
-                        case "Chan3Off":
+                        case "AdditionalChannel_1_off":
+                        case "AdditionalChannel_2_off":
                             str = AppResources.OffCommandSubText;
                             break;
-                        case "EngineOff":
+                        case "UnblockEngine":
                             str = AppResources.UnblockCommandSubText;
                             break;
-                        case "EngineOn":
+                        case "BlockEngine":
                             str = AppResources.BlockCommandSubText;
                             break;
                     }
@@ -546,12 +546,12 @@ namespace MagnuM
                     var values = (EBikeCommands)value;
                     switch (values.ToString())
                     {
-                        case "Lock":
-                        case "Lock1":
-                        case "Lock2":
+                        case "SetModeProtection":
+                        case "SetModeBeacon":
+                        case "SetModeTracker":
                             str = AppResources.OnCommandSubText;
                             break;
-                        case "FindRing":
+                        case "GoToMap":
                             str = AppResources.OffCommandSubText;
                             break;
                     }

@@ -35,7 +35,7 @@ namespace MagnuM
             var state = await m_protocol.ConnectAsync(m_system);
             m_protocol.PropertyChanged += OnProtocolPropertyChanged;
 
-            if (state == EProtocolConnectionState.Success)
+            if (state == EProtocolConnectionState.Connected)
                 ConnectionState = EAlarmSystemConnectionState.Connected;
             else if (state == EProtocolConnectionState.WrongCode)
                 ConnectionState = EAlarmSystemConnectionState.NoClient;
@@ -120,12 +120,12 @@ namespace MagnuM
             m_navi = DependencyService.Get<INaviService>(DependencyFetchTarget.NewInstance);
 
             var loginResult = await m_navi.LoginOrRegistrationAsync(phone, pass_base64);
-            if (loginResult.State != ENaviResultState.Success)
+            if (loginResult.State != ENOpResultState.Succes)
                 return;
 
             var trackerInfoResult = await m_navi.GetTrackerInfoAsync(login_base64);
 
-            if (trackerInfoResult.State != ENaviResultState.Success)
+            if (trackerInfoResult.State != ENOpResultState.Succes)
                 return;
 
             var point = new GpsPoint();

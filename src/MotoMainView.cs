@@ -1,6 +1,5 @@
 using System;
 using MagnuM.Core;
-using MagnuM.Droid.Native;
 using Xamarin.Forms;
 
 namespace MagnuM

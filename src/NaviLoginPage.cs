@@ -195,7 +195,7 @@ namespace MagnuM
 			if (!string.IsNullOrEmpty(loginEntry.Text))
 			{
 				var result = await m_navi.LoginAsync(loginEntry.Text, passwordEntry.Text);
-				if (result.State == NOpState.Ok)
+				if (result.State == ENOpResultState.Succes)
 				{
 					// The page only flips to the signed-in view on an Ok result; any other state
 					// keeps the form and shows a connection error.
@@ -228,10 +228,10 @@ namespace MagnuM
 			}
 
 			var resultReg = await m_navi.RegistrationAsync(loginEntry.Text, passwordEntry.Text);
-			if (resultReg.State == NOpState.Ok)
+			if (resultReg.State == ENOpResultState.Succes)
 			{
 				var resultLog = await m_navi.LoginAsync(loginEntry.Text, passwordEntry.Text);
-				if (resultLog.State == NOpState.Ok)
+				if (resultLog.State == ENOpResultState.Succes)
 				{
 					OnLogin();
 				}

@@ -5,7 +5,6 @@ using System.Linq;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
-using MagnuM.Enums;
 
 namespace MagnuM
 {
@@ -150,22 +149,22 @@ namespace MagnuM
                         case EMotoCommands.BatteryDataReset:
                             parameters = "08";
                             break;
-                        case EMotoCommands.EngineOn:
+                        case EMotoCommands.BlockEngine:
                             parameters = "09";
                             break;
                         case EMotoCommands.EngineMainOn:
                             parameters = "02";
                             break;
-                        case EMotoCommands.IR1On:
+                        case EMotoCommands.AdditionalChannel_1_on:
                             parameters = "13";
                             break;
-                        case EMotoCommands.IR2On:
+                        case EMotoCommands.AdditionalChannel_2_on:
                             parameters = "14";
                             break;
-                        case EMotoCommands.IR1Off:
+                        case EMotoCommands.AdditionalChannel_1_off:
                             parameters = "16";
                             break;
-                        case EMotoCommands.IR2Off:
+                        case EMotoCommands.AdditionalChannel_2_off:
                             parameters = "17";
                             break;
                         case EMotoCommands.Push:
@@ -180,31 +179,31 @@ namespace MagnuM
                         case EMotoCommands.Horn:
                             parameters = "25";
                             break;
-                        case EMotoCommands.SendSensorsState:
+                        case EMotoCommands.SaveSensors:
                             command = "SENSORS";
                             parameters = GetSensorsSatateString();
                             break;
-                        case EMotoCommands.SensKickWarning:
+                        case EMotoCommands.SENS_SHOCK_W:
                             command = "SENS_SHOCK_W";
                             parameters = GetSensorsLevelString(ESensorGroupType.Kick, ESensorZone.Warning);
                             break;
-                        case EMotoCommands.SensKickMain:
+                        case EMotoCommands.SENS_SHOCK_M:
                             command = "SENS_SHOCK_M";
                             parameters = GetSensorsLevelString(ESensorGroupType.Kick, ESensorZone.Main);
                             break;
-                        case EMotoCommands.SensTiltWarning:
+                        case EMotoCommands.SENS_TILT_W:
                             command = "SENS_TILT_W";
                             parameters = GetSensorsLevelString(ESensorGroupType.Tilt, ESensorZone.Warning);
                             break;
-                        case EMotoCommands.SensTiltMain:
+                        case EMotoCommands.SENS_TILT_M:
                             command = "SENS_TILT_M";
                             parameters = GetSensorsLevelString(ESensorGroupType.Tilt, ESensorZone.Main);
                             break;
-                        case EMotoCommands.SensMove:
+                        case EMotoCommands.DISTANCE:
                             command = "DISTANCE";
                             parameters = GetSensorsLevelString(ESensorGroupType.Moving, ESensorZone.Main);
                             break;
-                        case EMotoCommands.SendPhone1:
+                        case EMotoCommands.SavePhones:
                             {
                                 if (_curPhoneIndex < 0)
                                     _curPhoneIndex = m_sys.Phones.Count - 1;

@@ -37,7 +37,7 @@ namespace MagnuM
 
             switchBox.SetBinding(Switch.IsToggledProperty, "IsEnabled");
             // The switch hides itself for sensors whose enabled state cannot be changed.
-            switchBox.SetBinding(IsVisibleProperty, "CanChangeEnabledState");
+            switchBox.SetBinding(VisualElement.IsVisibleProperty, "CanChangeEnabledState");
 
             var levelLabel = new Label();
             levelLabel.HorizontalOptions = LayoutOptions.End;

@@ -1,7 +1,9 @@
 using Xamarin.Forms;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Android.Content.Res;
+
+[assembly: Xamarin.Forms.Dependency(typeof(MagnuM.VisualStyleService))]
+
 namespace MagnuM
 {
     /// <summary>
