@@ -10,8 +10,8 @@ namespace MagnuM.Core
 {
     /// <summary>
     /// Keeps the user data and single named values as JSON files in the app's folder under the
-    /// user's data folder. Files are read and written at once, so a caller may wait for the
-    /// returned task on the UI thread.
+    /// user's data folder. Saves are written at once, so a caller may wait for the returned task
+    /// on the UI thread.
     /// </summary>
     public class Storage : IStorage
     {
@@ -24,10 +24,9 @@ namespace MagnuM.Core
 
         public UserData Data { get; private set; }
 
-        public Task LoadDataAsync()
+        public async Task LoadDataAsync()
         {
-            Data = Load<UserData>(DataFileName) ?? new UserData();
-            return Task.CompletedTask;
+            Data = await Task.Run(() => Load<UserData>(DataFileName)) ?? new UserData();
         }
 
         public Task SaveDataAsync()

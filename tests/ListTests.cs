@@ -94,6 +94,20 @@ namespace MagnuM.Tests
             }
         }
 
+        [Fact]
+        public void Tap_SavedMB250_AsksTheCodeThenEndsInTheManagersAlert()
+        {
+            using (var phone = new Phone(SavedData.Folder(("City bike", "222", "", "MB250"))))
+            {
+                phone.Tap("City bike");
+                phone.WaitFor("==== EnterPersonalCodePage", "Enter code:");
+                phone.Press("1");
+                phone.Press("2");
+                phone.Press("3");
+                phone.WaitFor("AlarmSystemsListPage", "ALERT Error: Could not connect to the server");
+            }
+        }
+
         [Theory]
         [InlineData(6, 8)]
         [InlineData(7, 8)]

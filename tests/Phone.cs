@@ -117,12 +117,24 @@ namespace MagnuM.Tests
         public int Number(string text)
         {
             var line = WaitFor(text).Split('\n').First(l => l.Contains(text));
-            var match = Regex.Match(line.Substring(0, line.IndexOf(text, StringComparison.Ordinal)), @"\[(\d+)\][^\[]*$");
+            var at = line.IndexOf(text, StringComparison.Ordinal);
+            // The number just before the text, else the first one after it on the line.
+            var match = Regex.Match(line.Substring(0, at), @"\[(\d+)\][^\[]*$");
+            if (!match.Success)
+                match = Regex.Match(line.Substring(at), @"\[(\d+)\]");
             Assert.True(match.Success, "nothing to act on in: " + line);
             return int.Parse(match.Groups[1].Value);
         }
 
         public void Tap(string text) => Send("tap " + Number(text));
+
+        /// <summary>Taps the button whose whole caption is the text, such as a keypad digit.</summary>
+        public void Press(string caption)
+        {
+            var pattern = @"^\[(\d+)\] " + Regex.Escape(caption) + "$";
+            var screen = WaitUntil(s => Regex.IsMatch(s, pattern, RegexOptions.Multiline), "a button: " + caption);
+            Send("tap " + Regex.Match(screen, pattern, RegexOptions.Multiline).Groups[1].Value);
+        }
 
         public void Hold(string text) => Send("hold " + Number(text));
 
