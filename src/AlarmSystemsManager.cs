@@ -125,10 +125,11 @@ namespace MagnuM.Core
 
             if (bridge.ConnectionState != EAlarmSystemConnectionState.Connected)
             {
-                m_bridge = null;
                 var body = bridge.ConnectionState == EAlarmSystemConnectionState.NoClient
                     ? AppResources.ErrorWrongCode
                     : AppResources.ErrorCoonectionServer;
+                m_bridge = null;
+                await DisconnectAsync(bridge);
                 MessagingCenter.Send<object, AlertPageMessage>(this, AlertPageMessage.Name, new AlertPageMessage(AppResources.Error, body, "OK"));
                 return;
             }
@@ -192,19 +193,24 @@ namespace MagnuM.Core
             if (bridge != null)
             {
                 bridge.PropertyChanged -= OnBridgePropertyChanged;
-                try
-                {
-                    await bridge.DisconnectAsync();
-                }
-                catch (Exception ex)
-                {
-                    AppTrace.Warning("AlarmSystemsManager: disconnect failed: " + ex.Message);
-                }
+                await DisconnectAsync(bridge);
             }
 
             ConnectedAlarmSystem = null;
             State = EAlarmSystemManagerState.Disconnected;
             MessagingCenter.Send<object, GoToAppSectionMessage>(this, GoToAppSectionMessage.Name, new GoToAppSectionMessage(AppSection.AlarmSystemsList));
+        }
+
+        private static async Task DisconnectAsync(IAlarmSystemBridge bridge)
+        {
+            try
+            {
+                await bridge.DisconnectAsync();
+            }
+            catch (Exception ex)
+            {
+                AppTrace.Warning("AlarmSystemsManager: disconnect failed: " + ex.Message);
+            }
         }
 
         public async Task ExecuteCommandAsync<T>(T command) where T : struct

@@ -351,10 +351,10 @@ namespace MagnuM
         }
 
         /// <summary>
-        /// Each time the page appears, tracker events are requested for real systems. The result is
-        /// not awaited here.
+        /// Each time the page appears, tracker events are requested for real systems and put into
+        /// the system's events.
         /// </summary>
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
 
@@ -367,7 +367,13 @@ namespace MagnuM
                 return;
             }
 
-            pc.GetTrackerEventAsync(skey);
+            var result = await pc.GetTrackerEventAsync(skey);
+            if (result.State == ENOpResultState.Succes && am.ConnectedAlarmSystem != null)
+            {
+                am.ConnectedAlarmSystem.Events.Clear();
+                foreach (var trackerEvent in result.Result)
+                    am.ConnectedAlarmSystem.Events.Add(new AlarmSystemEvent(trackerEvent.Date, trackerEvent.Text));
+            }
         }
 
         /// <summary>

@@ -166,7 +166,7 @@ namespace MagnuM
         {
             var unixEpoch = new DateTime(1970, 1, 1);
             var diff = (date - unixEpoch);
-            var ts = Convert.ToInt32(Math.Floor(diff.TotalHours));
+            var ts = Convert.ToInt32(Math.Floor(diff.TotalSeconds));
             return ts;
         }
     }

@@ -25,7 +25,7 @@ namespace MagnuM.Tests
         private int m_mark;
 
         /// <summary>A phone whose app data lives in a folder of the test's own.</summary>
-        public Phone(string dataFolder = null, string model = null)
+        public Phone(string dataFolder = null, string model = null, params (string name, string value)[] environment)
         {
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("alarmapp-").FullName;
             var start = new ProcessStartInfo("dotnet")
@@ -39,6 +39,8 @@ namespace MagnuM.Tests
             if (model != null)
                 start.ArgumentList.Add(model);
             start.Environment["XDG_DATA_HOME"] = DataFolder;
+            foreach (var variable in environment)
+                start.Environment[variable.name] = variable.value;
             m_process = Process.Start(start);
             m_process.OutputDataReceived += (s, e) => { if (e.Data != null) OnLine(e.Data); };
             m_process.ErrorDataReceived += (s, e) => { if (e.Data != null) OnLine("STDERR " + e.Data); };
@@ -187,6 +189,38 @@ namespace MagnuM.Tests
                 "{\"AlarmSystems\":[" + string.Join(",", items) + "],\"AppSettings\":{\"AutoConnect\":" + (autoConnect ? "true" : "false") +
                 ",\"SavePassword\":" + (savePassword ? "true" : "false") + "}}");
             return folder;
+        }
+    }
+}
+
+namespace MagnuM.Tests
+{
+    /// <summary>
+    /// A simulated MM350 for the alarm server's stand-in, written by the test that needs it.
+    /// </summary>
+    public class DeviceData
+    {
+        public const string Imei = "359000000000001";
+        public string SecretCode = "A1B2";
+        public string PersonalCode = "1234";
+        public string State = "FO1";
+        public string VIn = "3.78";
+        public string Latitude = "48.464717";
+        public string Longitude = "35.046183";
+        public string Sensors = "t";
+        public string[] Phones = { "+380501112233", "", "", "", "", "", "" };
+        public int[] History = { 0, 1, 7 };
+
+        /// <summary>The variable that points the stand-in at this device's file.</summary>
+        public (string, string) Write()
+        {
+            var path = Path.Combine(Directory.CreateTempSubdirectory("alarmdevice-").FullName, "device.json");
+            File.WriteAllText(path, "{\"Imei\":\"" + Imei + "\",\"SecretCode\":\"" + SecretCode + "\",\"PersonalCode\":\"" + PersonalCode +
+                "\",\"State\":\"" + State + "\",\"GsmRssi\":\"7\",\"GpsSats\":\"9\",\"Balance\":\"42.50\",\"VIn\":\"" + VIn +
+                "\",\"VOut\":\"12.6\",\"Latitude\":\"" + Latitude + "\",\"Longitude\":\"" + Longitude + "\",\"Sensors\":\"" + Sensors +
+                "\",\"SensorLevels\":{\"SENS_SHOCK_W\":\"12\",\"SENS_SHOCK_M\":\"20\",\"SENS_TILT_W\":\"10\",\"SENS_TILT_M\":\"30\",\"DISTANCE\":\"500\"}" +
+                ",\"Phones\":[" + string.Join(",", Phones.Select(p => "\"" + p + "\"")) + "],\"History\":[" + string.Join(",", History) + "]}");
+            return ("ALARM_DEVICE", path);
         }
     }
 }

@@ -1,6 +1,7 @@
 // The start of the phone's stand-in: plays the phone the app runs on, as the phone build of each
 // model did, with the servers the app talks to on this machine.
 using System;
+using System.IO;
 using System.Threading;
 using Acr.UserDialogs;
 using Plugin.Permissions.Abstractions;
@@ -16,6 +17,17 @@ namespace MagnuM.Host
         {
             EAlarmSystemModel model;
             AppConfig._DefaultSystemModel = args.Length > 0 && Enum.TryParse(args[0], true, out model) ? model : EAlarmSystemModel.MM350;
+
+            StartServer("ALARM_SERVER", () =>
+            {
+                var deviceFile = Environment.GetEnvironmentVariable("ALARM_DEVICE") ?? Path.Combine(AppContext.BaseDirectory, "alarm-device.json");
+                new AlarmServer(AlarmDevice.Load(deviceFile)).Start();
+            });
+
+            StartServer("NAVI_SERVER", () =>
+            {
+                new NaviServer(NaviTracker.Load(Path.Combine(AppContext.BaseDirectory, "navi-tracker.json"))).Start();
+            });
 
             var platform = new PhonePlatform();
             Device.PlatformServices = platform;
@@ -58,6 +70,23 @@ namespace MagnuM.Host
                 exitCode = 1;
             }
             return exitCode;
+        }
+
+        /// <summary>
+        /// Starts a server's stand-in unless its variable says "off", as when that server is down.
+        /// </summary>
+        private static void StartServer(string variable, Action start)
+        {
+            if (Environment.GetEnvironmentVariable(variable) == "off")
+                return;
+            try
+            {
+                start();
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(variable + " stand-in not started: " + ex.Message);
+            }
         }
     }
 }

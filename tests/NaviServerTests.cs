@@ -1,0 +1,126 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace MagnuM.Tests
+{
+    /// <summary>
+    /// The tracking server through NaviService: the pin, the login page, the track and the events.
+    /// </summary>
+    public class NaviServerTests
+    {
+        private static Phone Connected(string folder = null, params (string, string)[] environment)
+        {
+            folder = folder ?? SavedData.Folder(("Real bike", DeviceData.Imei, "A1B2", "MM350"));
+            var phone = new Phone(folder, null, environment);
+            phone.Tap("Real bike");
+            phone.WaitFor("==== EnterPersonalCodePage");
+            foreach (var digit in "1234")
+                phone.Press(digit.ToString());
+            phone.WaitFor("==== MainManipulationPage", "Balance 42.5");
+            return phone;
+        }
+
+        private static void OpenLogin(Phone phone)
+        {
+            phone.Send("left");
+            phone.WaitFor("==== MapPage");
+            phone.Tap("Log in");
+            phone.WaitFor("==== NaviLoginPage");
+        }
+
+        private static void Register(Phone phone, string name, string password)
+        {
+            phone.Type("Name:", name);
+            phone.Type("Password:", password);
+            phone.WaitFor("Password: " + new string('*', password.Length));
+            phone.Tap("Register");
+        }
+
+        [Fact]
+        public void Map_ShowsAPinAtTheTrackersLastPosition()
+        {
+            // The device reports no fix of its own: the pin is where the tracking server saw it.
+            using (var phone = Connected(null, new DeviceData { Latitude = "", Longitude = "" }.Write()))
+            {
+                phone.Send("left");
+                phone.WaitFor("==== MapPage", "at 48.464717, 35.046183");
+            }
+        }
+
+        [Fact]
+        public void Login_EmptyField_Registration_WrongPassword_AndLogOut()
+        {
+            var folder = SavedData.Folder(("Real bike", DeviceData.Imei, "A1B2", "MM350"));
+            using (var phone = Connected(folder))
+            {
+                OpenLogin(phone);
+                phone.Tap("Log in");
+                phone.WaitForOutput("TOAST Error: Error: Please fill in every field");
+
+                Register(phone, "rider", "secret");
+                var screen = phone.WaitFor("Logged in as <rider>");
+                Assert.DoesNotContain("Password:", screen);
+                Assert.Contains("\"Login\": \"rider\"", File.ReadAllText(Path.Combine(folder, "MagnuM", "Navi User.json")));
+
+                phone.Tap("Log out");
+                phone.WaitFor("ALERT Do you want to log out?");
+                phone.Send("yes");
+                phone.WaitFor("Password:");
+                phone.Type("Name:", "rider");
+                phone.Type("Password:", "wrong");
+                phone.WaitFor("Password: *****");
+                phone.Press("Log in");
+                phone.WaitForOutput("TOAST Error: Error: Could not connect to the server");
+                phone.Quit();
+            }
+            using (var phone = Connected(folder))
+            {
+                OpenLogin(phone);
+                Assert.Contains("Password:", phone.Screen);
+                Assert.DoesNotContain("Logged in as", phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void LoggedIn_TheMapDrawsTodaysTrack_WithoutItsZeroPoints()
+        {
+            using (var phone = Connected())
+            {
+                OpenLogin(phone);
+                Register(phone, "tracker-user", "pw");
+                phone.WaitFor("Logged in as <tracker-user>");
+                phone.Tap("Ready");
+                // Five points today, one of them at 0, 0.
+                phone.WaitFor("==== MapPage", "track: 4 points");
+            }
+        }
+
+        [Fact]
+        public void History_ShowsTheTrackersEvents_DatedAndWithoutTags()
+        {
+            using (var phone = Connected())
+            {
+                phone.Send("right");
+                phone.Tap("History");
+                phone.WaitFor("==== HistoryPage");
+                phone.Tap("hystory_btn_event");
+                var screen = phone.WaitFor("Parked at home");
+                Assert.Matches(@"\d\d/\d\d/\d\d\n ?\d+:\d\d Ignition on\n\d\d/\d\d/\d\d\n ?\d+:\d\d Parked at home", screen);
+            }
+        }
+
+        [Fact]
+        public void TrackingServerStopped_TheAppGoesOn_TheMapKeepsItsPin_TheLoginWarns()
+        {
+            using (var phone = Connected(null, ("NAVI_SERVER", "off")))
+            {
+                OpenLogin(phone);
+                Register(phone, "rider", "secret");
+                phone.WaitForOutput("TOAST Error: Error: Could not connect to the server");
+                phone.Tap("Ready");
+                Assert.Matches(@"pin .* at 48\.464717, 35\.046183\ntrack: 0 points", phone.WaitFor("==== MapPage", "pin "));
+            }
+        }
+    }
+}
