@@ -129,7 +129,7 @@ namespace MagnuM.Core
                     ? AppResources.ErrorWrongCode
                     : AppResources.ErrorCoonectionServer;
                 m_bridge = null;
-                await DisconnectAsync(bridge);
+                await CallQuietlyAsync(bridge.DisconnectAsync, "disconnect");
                 MessagingCenter.Send<object, AlertPageMessage>(this, AlertPageMessage.Name, new AlertPageMessage(AppResources.Error, body, "OK"));
                 return;
             }
@@ -137,25 +137,11 @@ namespace MagnuM.Core
             bridge.PropertyChanged += OnBridgePropertyChanged;
             ConnectedAlarmSystem = system;
             State = EAlarmSystemManagerState.Connected;
-            UpdateNaviInfo(bridge);
+            // The tracking server's data comes when it comes; without it the connection stays.
+            _ = CallQuietlyAsync(bridge.UpdateNaviInfo, "tracking info");
 
             MessagingCenter.Send<object, ChangeMainPageMessage>(this, ChangeMainPageMessage.Name, new ChangeMainPageMessage(new ManipulationPage(system)));
             MessagingCenter.Send<object, GoToAppSectionMessage>(this, GoToAppSectionMessage.Name, new GoToAppSectionMessage(AppSection.MainManipulation));
-        }
-
-        /// <summary>
-        /// The tracking server's data comes when it comes; without it the connection stays.
-        /// </summary>
-        private static async void UpdateNaviInfo(IAlarmSystemBridge bridge)
-        {
-            try
-            {
-                await bridge.UpdateNaviInfo();
-            }
-            catch (Exception ex)
-            {
-                AppTrace.Warning("AlarmSystemsManager: tracking info failed: " + ex.Message);
-            }
         }
 
         private static IAlarmSystemBridge CreateBridge(IAlarmSystem system)
@@ -193,7 +179,7 @@ namespace MagnuM.Core
             if (bridge != null)
             {
                 bridge.PropertyChanged -= OnBridgePropertyChanged;
-                await DisconnectAsync(bridge);
+                await CallQuietlyAsync(bridge.DisconnectAsync, "disconnect");
             }
 
             ConnectedAlarmSystem = null;
@@ -201,15 +187,18 @@ namespace MagnuM.Core
             MessagingCenter.Send<object, GoToAppSectionMessage>(this, GoToAppSectionMessage.Name, new GoToAppSectionMessage(AppSection.AlarmSystemsList));
         }
 
-        private static async Task DisconnectAsync(IAlarmSystemBridge bridge)
+        /// <summary>
+        /// A bridge call whose failure is only logged.
+        /// </summary>
+        private static async Task CallQuietlyAsync(Func<Task> call, string what)
         {
             try
             {
-                await bridge.DisconnectAsync();
+                await call();
             }
             catch (Exception ex)
             {
-                AppTrace.Warning("AlarmSystemsManager: disconnect failed: " + ex.Message);
+                AppTrace.Warning("AlarmSystemsManager: " + what + " failed: " + ex.Message);
             }
         }
 

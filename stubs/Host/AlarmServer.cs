@@ -49,7 +49,6 @@ namespace MagnuM.Host
         private readonly AlarmDevice m_device;
         private readonly DateTime m_fixTime = DateTime.UtcNow;
         private readonly string m_registry = RandomPart();
-        private TcpListener m_listener;
 
         public AlarmServer(AlarmDevice device)
         {
@@ -58,15 +57,21 @@ namespace MagnuM.Host
 
         public void Start()
         {
-            m_listener = new TcpListener(IPAddress.Loopback, Port);
-            m_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            m_listener.Start();
+            Listen(Port, client => new Session(this, client).RunAsync());
+        }
+
+        /// <summary>Serves each connection to 127.0.0.1 on the port, each on its own.</summary>
+        public static void Listen(int port, Func<TcpClient, Task> serve)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            listener.Start();
             Task.Run(async () =>
             {
                 while (true)
                 {
-                    var client = await m_listener.AcceptTcpClientAsync();
-                    _ = Task.Run(() => new Session(this, client).RunAsync());
+                    var client = await listener.AcceptTcpClientAsync();
+                    _ = Task.Run(() => serve(client));
                 }
             });
         }
