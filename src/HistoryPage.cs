@@ -373,6 +373,14 @@ namespace MagnuM
                 am.ConnectedAlarmSystem.Events.Clear();
                 foreach (var trackerEvent in result.Result)
                     am.ConnectedAlarmSystem.Events.Add(new AlarmSystemEvent(trackerEvent.Date, trackerEvent.Text));
+
+                // The tab's bindings read the events when they are set, so an open events tab is
+                // set again.
+                if (_prevActiveType == EHistoryType.Navi)
+                {
+                    _prevActiveType = EHistoryType.Undefined;
+                    SetActiveType(EHistoryType.Navi);
+                }
             }
         }
 
