@@ -33,6 +33,8 @@ namespace MagnuM.Core
         public static string AlarmSystemNameLbl { get { return GetText(nameof(AlarmSystemNameLbl)); } }
         public static string AlarmSystemSecretCodeLbl { get { return GetText(nameof(AlarmSystemSecretCodeLbl)); } }
         public static string AutoConnect { get { return GetText(nameof(AutoConnect)); } }
+        public static string BalanceLevelFormat { get { return GetText(nameof(BalanceLevelFormat)); } }
+        public static string BatteryLevelFormat { get { return GetText(nameof(BatteryLevelFormat)); } }
         public static string Back { get { return GetText(nameof(Back)); } }
         public static string BlockCommandSubText { get { return GetText(nameof(BlockCommandSubText)); } }
         public static string Brake { get { return GetText(nameof(Brake)); } }
@@ -95,6 +97,7 @@ namespace MagnuM.Core
         public static string SMSNotifications { get { return GetText(nameof(SMSNotifications)); } }
         public static string TiltSensor { get { return GetText(nameof(TiltSensor)); } }
         public static string UnblockCommandSubText { get { return GetText(nameof(UnblockCommandSubText)); } }
+        public static string VoltageLevelFormat { get { return GetText(nameof(VoltageLevelFormat)); } }
         public static string VoiceNotifications { get { return GetText(nameof(VoiceNotifications)); } }
         public static string Yes { get { return GetText(nameof(Yes)); } }
     }

@@ -190,7 +190,7 @@ namespace MagnuM.Core
 
         protected override string FormatLevel(object level)
         {
-            return string.Format("Battery {0}%", level);
+            return string.Format(AppResources.BatteryLevelFormat, level);
         }
     }
 
@@ -212,7 +212,7 @@ namespace MagnuM.Core
 
         protected override string FormatLevel(object level)
         {
-            return string.Format("Balance {0:0.##}", level);
+            return string.Format(AppResources.BalanceLevelFormat, level);
         }
     }
 
@@ -234,7 +234,7 @@ namespace MagnuM.Core
 
         protected override string FormatLevel(object level)
         {
-            return string.Format("{0:0.0} V", level);
+            return string.Format(AppResources.VoltageLevelFormat, level);
         }
     }
 

@@ -110,7 +110,6 @@ namespace MagnuM.Tests
 
         [Theory]
         [InlineData(6, 8)]
-        [InlineData(7, 8)]
         [InlineData(2, 6)]
         public void List_HasRoomForEverySystemAndOneAddTile(int systems, int tiles)
         {

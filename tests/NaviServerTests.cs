@@ -106,7 +106,9 @@ namespace MagnuM.Tests
                 phone.WaitFor("==== HistoryPage");
                 phone.Tap("hystory_btn_event");
                 var screen = phone.WaitFor("Parked at home");
-                Assert.Matches(@"\d\d/\d\d/\d\d\n ?\d+:\d\d Ignition on\n\d\d/\d\d/\d\d\n ?\d+:\d\d Parked at home", screen);
+                // Unix seconds read back as today's date (the server counts back from its start).
+                var today = System.DateTime.UtcNow.ToString("dd/MM/yy");
+                Assert.Matches(today + @"\n ?\d+:\d\d Ignition on\n" + today + @"\n ?\d+:\d\d Parked at home", screen);
             }
         }
 

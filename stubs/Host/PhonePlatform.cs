@@ -16,6 +16,7 @@ namespace MagnuM.Host
     public class PhonePlatform : IPlatformServices
     {
         private readonly BlockingCollection<Action> m_queue = new BlockingCollection<Action>();
+        private readonly ConcurrentDictionary<Timer, bool> m_timers = new ConcurrentDictionary<Timer, bool>();
         private Thread m_mainThread;
         private bool m_running;
 
@@ -69,9 +70,13 @@ namespace MagnuM.Host
             Timer timer = null;
             timer = new Timer(_ => Post(() =>
             {
-                if (!callback())
-                    timer.Dispose();
-            }), null, interval, interval);
+                if (callback() || !m_timers.TryRemove(timer, out var _))
+                    return;
+                timer.Dispose();
+            }), null, Timeout.InfiniteTimeSpan, interval);
+            // Held until it stops: a timer nothing holds may be collected and stop firing.
+            m_timers[timer] = true;
+            timer.Change(interval, interval);
         }
 
         public Ticker CreateTicker() => new MainThreadTicker(this);
