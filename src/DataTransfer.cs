@@ -157,18 +157,28 @@ namespace MagnuM.Core
 
         private void RaiseWholeFrames(StringBuilder received)
         {
-            while (true)
+            string frame;
+            while ((frame = NextFrame(received)) != null)
             {
-                var text = received.ToString();
-                var start = text.IndexOf(Constants.ServerMessagePrefix, StringComparison.Ordinal);
-                var end = start < 0 ? -1 : text.IndexOf(Constants.ServerMessageSuffix, start + Constants.ServerMessagePrefix.Length, StringComparison.Ordinal);
-                if (end < 0)
-                    return;
-
-                var frame = text.Substring(start, end + Constants.ServerMessageSuffix.Length - start);
-                received.Remove(0, end + Constants.ServerMessageSuffix.Length);
-                Device.BeginInvokeOnMainThread(() => Raise(frame));
+                var whole = frame;
+                Device.BeginInvokeOnMainThread(() => Raise(whole));
             }
+        }
+
+        /// <summary>
+        /// Takes the first whole frame, prefix and suffix included, out of what was received;
+        /// null while there is none.
+        /// </summary>
+        public static string NextFrame(StringBuilder received)
+        {
+            var text = received.ToString();
+            var start = text.IndexOf(Constants.ServerMessagePrefix, StringComparison.Ordinal);
+            var end = start < 0 ? -1 : text.IndexOf(Constants.ServerMessageSuffix, start + Constants.ServerMessagePrefix.Length, StringComparison.Ordinal);
+            if (end < 0)
+                return null;
+
+            received.Remove(0, end + Constants.ServerMessageSuffix.Length);
+            return text.Substring(start, end + Constants.ServerMessageSuffix.Length - start);
         }
 
         /// <summary>

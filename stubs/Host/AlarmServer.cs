@@ -118,11 +118,12 @@ namespace MagnuM.Host
                         {
                             received.Append(Encoding.UTF8.GetString(buffer, 0, count));
                             string frame;
-                            while (m_open && (frame = NextFrame(received)) != null)
+                            while (m_open && (frame = Core.DataTransfer.NextFrame(received)) != null)
                             {
-                                if (frame.Length > 0)
+                                var message = frame.Substring(Constants.ServerMessagePrefix.Length, frame.Length - Constants.ServerMessagePrefix.Length - Constants.ServerMessageSuffix.Length);
+                                if (message.Length > 0)
                                     lock (Device)
-                                        Apply(Decrypt(frame, m_key));
+                                        Apply(Decrypt(message, m_key));
                             }
                         }
                     }
@@ -134,17 +135,6 @@ namespace MagnuM.Host
                         // Not our key: the app's side of the handshake went wrong.
                     }
                 }
-            }
-
-            private static string NextFrame(StringBuilder received)
-            {
-                var text = received.ToString();
-                var start = text.IndexOf(Constants.ServerMessagePrefix, StringComparison.Ordinal);
-                var end = start < 0 ? -1 : text.IndexOf(Constants.ServerMessageSuffix, start + 1, StringComparison.Ordinal);
-                if (end < 0)
-                    return null;
-                received.Remove(0, end + Constants.ServerMessageSuffix.Length);
-                return text.Substring(start + Constants.ServerMessagePrefix.Length, end - start - Constants.ServerMessagePrefix.Length);
             }
 
             private void Apply(string message)
