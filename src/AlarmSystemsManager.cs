@@ -16,8 +16,6 @@ namespace MagnuM.Core
     /// </summary>
     public class AlarmSystemsManager : IAlarmSystemsManager
     {
-        private const string NaviUserKey = "Navi User";
-
         private IAlarmSystemBridge m_bridge;
         private IAlarmSystem _ConnectedAlarmSystem;
         private EAlarmSystemManagerState _State;
@@ -79,7 +77,7 @@ namespace MagnuM.Core
             var system = new AlarmSystem(info)
             {
                 LastPoint = new GpsPoint(),
-                UserNavi = storage.LoadValue<UserNavi>(NaviUserKey) ?? new UserNavi(string.Empty, string.Empty),
+                UserNavi = storage.LoadValue<UserNavi>(NaviService.NaviUserKey) ?? new UserNavi(string.Empty, string.Empty),
             };
 
             if (!info.IsDemo && string.IsNullOrEmpty(info.PersonalCode))

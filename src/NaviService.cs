@@ -18,7 +18,10 @@ namespace MagnuM.Core
     public class NaviService : INaviService
     {
         private const string ServerUrl = "http://navi-server.example:8083/";
-        private const string NaviUserKey = "Navi User";
+        /// <summary>
+        /// Where the tracking user is stored; NaviLoginPage reads and clears the same key.
+        /// </summary>
+        public const string NaviUserKey = "Navi User";
 
         private readonly RestClient m_client = new RestClient(ServerUrl) { Timeout = 5000 };
         private string m_token;
