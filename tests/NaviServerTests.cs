@@ -85,7 +85,8 @@ namespace MagnuM.Tests
         [Fact]
         public void LoggedIn_TheMapDrawsTodaysTrack_WithoutItsZeroPoints()
         {
-            using (var phone = Connected())
+            // Outside UTC, so that the day's start is a local date read as UTC seconds.
+            using (var phone = Connected(null, ("TZ", "Europe/Kyiv")))
             {
                 OpenLogin(phone);
                 Register(phone, "tracker-user", "pw");
