@@ -28,6 +28,12 @@ namespace MagnuM.Tests
             return phone.WaitFor("==== MainManipulationPage", "Balance 42.5");
         }
 
+        /// <summary>
+        /// Ready closes the page first and then sends its commands to the device; nothing on the
+        /// screen marks their end, so Log out waits a moment for them to reach the device.
+        /// </summary>
+        private static void WaitForTheSave() => System.Threading.Thread.Sleep(3000);
+
         [Fact]
         public void Connect_AsksThePersonalCode_ThenShowsTheDevicesStateLevelsAndPosition()
         {
@@ -96,6 +102,7 @@ namespace MagnuM.Tests
                 phone.WaitFor("+380679998877");
                 phone.Tap("Ready");
                 phone.WaitFor("==== SettingsPage");
+                WaitForTheSave();
 
                 phone.Tap("Log out");
                 Connect(phone);
@@ -128,6 +135,7 @@ namespace MagnuM.Tests
                 phone.WaitUntil(s => !s.Contains("slider"), "the level editor to close");
                 phone.Tap("Ready");
                 phone.WaitFor("==== SettingsPage");
+                WaitForTheSave();
 
                 phone.Tap("Log out");
                 Connect(phone);

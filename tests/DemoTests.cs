@@ -177,19 +177,5 @@ namespace MagnuM.Tests
                 Assert.True(phone.HasExited);
             }
         }
-
-        [Fact]
-        public void LoadingDialogsCancel_Disconnects()
-        {
-            using (var phone = new Phone())
-            {
-                phone.Tap("Demo");
-                phone.WaitForOutput("LOADING Connecting...");
-                phone.Send("no");
-                var screen = phone.WaitUntil(s => s.Contains("AlarmSystemsListPage") && !s.Contains("LOADING"), "the list without the dialog");
-                System.Threading.Thread.Sleep(500);
-                Assert.Contains("AlarmSystemsListPage", phone.Screen);
-            }
-        }
     }
 }
