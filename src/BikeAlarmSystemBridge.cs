@@ -32,7 +32,7 @@ namespace MagnuM
 			string id = m_system.Info.SystemId;
 			var bytes = Encoding.UTF8.GetBytes(id);
 			var base64 = Convert.ToBase64String(bytes);
-			string pass = base64;
+			string pass = Convert.ToBase64String(Encoding.UTF8.GetBytes(m_system.Info.SecretCode));
 
 			// logi in
 			m_navi = DependencyService.Get<INaviService>(DependencyFetchTarget.NewInstance);

@@ -164,10 +164,9 @@ namespace MagnuM
 
                 DateTime dt = DateTime.Now;
 
-                // Today's local range, from 00:00:00 to 23:50:00; points after 23:50 fall outside
-                // it.
+                // Today's local range, from 00:00:00 to 23:59:59.
                 string from = (new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0).ToUnixTimestamp()).ToString();
-                string to = (new DateTime(dt.Year, dt.Month, dt.Day, 23, 50, 0).ToUnixTimestamp()).ToString();
+                string to = (new DateTime(dt.Year, dt.Month, dt.Day, 23, 59, 59).ToUnixTimestamp()).ToString();
 
                 // Not awaited, so its failures are not caught by this catch block.
                 GetListTrack(curSys, skey, from, to);
@@ -194,7 +193,7 @@ namespace MagnuM
             NOpResult<List<GpsPoint>> res = await naviService.GetGeoInfoAsync(skey, from, to);//получаем координаты трека
             if (res == null)
                 return;
-            if (res.State == ENOpResultState.Error)
+            if (res.State != ENOpResultState.Succes)
                 return;
             track = GpsPointsFilter.RemoveZeroPoints(res.Result);
             // Set to null first because listPosition is the same instance each time; without it

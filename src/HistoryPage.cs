@@ -313,8 +313,8 @@ namespace MagnuM
             if (type == EHistoryType.Alarm)
             {
                 m_list.ItemTemplate = m_listTemplateAlarm;
-                m_list.SetBinding(ListView.ItemsSourceProperty, "History");
                 m_list.RemoveBinding(ListView.ItemsSourceProperty);
+                m_list.SetBinding(ListView.ItemsSourceProperty, "History");
 
 
                 // Old visibility bindings are removed before new ones are set, so only one source
@@ -331,8 +331,8 @@ namespace MagnuM
             {
                 m_list.ItemTemplate = m_listTemplateNavi;
 
-                m_list.SetBinding(ListView.ItemsSourceProperty, "Events");
                 m_list.RemoveBinding(ListView.ItemsSourceProperty);
+                m_list.SetBinding(ListView.ItemsSourceProperty, "Events");
 
                 m_empty.RemoveBinding(VisualElement.IsVisibleProperty);
                 m_list.RemoveBinding(VisualElement.IsVisibleProperty);
@@ -372,7 +372,7 @@ namespace MagnuM
             {
                 am.ConnectedAlarmSystem.Events.Clear();
                 foreach (var trackerEvent in result.Result)
-                    am.ConnectedAlarmSystem.Events.Add(new AlarmSystemEvent(trackerEvent.Date, trackerEvent.Text));
+                    am.ConnectedAlarmSystem.Events.Add(new AlarmSystemEvent(trackerEvent.Date.ToLocalTime(), trackerEvent.Text));
 
                 // The tab's bindings read the events when they are set, so an open events tab is
                 // set again.

@@ -115,7 +115,7 @@ namespace MagnuM
             var phone = m_system.Info.SystemId;
             var login_bin = Encoding.UTF8.GetBytes(phone);
             var login_base64 = Convert.ToBase64String(login_bin);
-            var   pass_base64 = login_base64;
+            var   pass_base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(m_system.Info.SecretCode));
 
             m_navi = DependencyService.Get<INaviService>(DependencyFetchTarget.NewInstance);
 
@@ -165,7 +165,7 @@ namespace MagnuM
         public static int ToUnixTimestamp(this DateTime date)
         {
             var unixEpoch = new DateTime(1970, 1, 1);
-            var diff = (date - unixEpoch);
+            var diff = (date.ToUniversalTime() - unixEpoch);
             var ts = Convert.ToInt32(Math.Floor(diff.TotalSeconds));
             return ts;
         }

@@ -332,8 +332,9 @@ namespace MagnuM
 
 			public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 			{
-			    // The cast assumes the bound value is a DateTime; any other type throws here.
-			    var date = (DateTime)value;
+			    // The cast assumes the bound value is a DateTime; any other type throws here. A UTC
+			    // date, such as the tracking server's, is shown in local time.
+			    var date = ((DateTime)value).ToLocalTime();
                 // The format gives two-digit day, month and year followed by 24-hour time, e.g.
                 // 05.03.17   14:07.
                 var str = date.ToString("dd.MM.yy   HH:mm");

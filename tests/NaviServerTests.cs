@@ -38,13 +38,16 @@ namespace MagnuM.Tests
         }
 
         [Fact]
-        public void Map_ShowsAPinAtTheTrackersLastPosition()
+        public void Map_ShowsAPinAtTheTrackersLastPosition_TheLastUpdateInLocalTime()
         {
             // The device reports no fix of its own: the pin is where the tracking server saw it.
-            using (var phone = Connected(null, new DeviceData { Latitude = "", Longitude = "" }.Write()))
+            using (var phone = Connected(null, new DeviceData { Latitude = "", Longitude = "" }.Write(), ("TZ", "Europe/Kyiv")))
             {
                 phone.Send("left");
-                phone.WaitFor("==== MapPage", "at 48.464717, 35.046183");
+                var pin = Regex.Match(phone.WaitFor("==== MapPage", "at 48.464717, 35.046183"), @"pin \S+ (\d\d:\d\d):\d\d").Groups[1].Value;
+                // The server's last ping is the pin's time and the last update, both local.
+                phone.Send("right");
+                Assert.Matches(@"Last update \S+ +" + pin + "\n", phone.WaitFor("==== MainManipulationPage"));
             }
         }
 
@@ -85,8 +88,9 @@ namespace MagnuM.Tests
         [Fact]
         public void LoggedIn_TheMapDrawsTodaysTrack_WithoutItsZeroPoints()
         {
-            // Outside UTC, so that the day's start is a local date read as UTC seconds.
-            using (var phone = Connected(null, ("TZ", "Europe/Kyiv")))
+            // A zone whose day, read as UTC, would hold none of the last hour's points.
+            var zone = System.DateTime.UtcNow.Hour < 12 ? "Etc/GMT+12" : "Pacific/Kiritimati";
+            using (var phone = Connected(null, ("TZ", zone)))
             {
                 OpenLogin(phone);
                 Register(phone, "tracker-user", "pw");
@@ -98,27 +102,43 @@ namespace MagnuM.Tests
         }
 
         [Fact]
-        public void History_ShowsTheTrackersEvents_DatedAndWithoutTags()
+        public void History_ShowsTheTrackersEvents_DatedInLocalTimeAndWithoutTags()
         {
-            using (var phone = Connected())
+            using (var phone = Connected(null, ("TZ", "Europe/Kyiv")))
             {
                 phone.Send("right");
                 phone.Tap("History");
                 phone.WaitFor("==== HistoryPage");
                 phone.Tap("hystory_btn_event");
                 var screen = phone.WaitFor("Parked at home");
-                // Unix seconds read back as today's date (the server counts back from its start).
-                var today = System.DateTime.UtcNow.ToString("dd/MM/yy");
+                // Unix seconds read back as today's local date and time (the server counts back
+                // from its start, "Parked" three minutes).
+                var now = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(System.DateTime.UtcNow, "Europe/Kyiv");
+                var today = now.ToString("dd/MM/yy");
                 Assert.Matches(today + @"\n ?\d+:\d\d Ignition on\n" + today + @"\n ?\d+:\d\d Parked at home", screen);
+                var parked = System.TimeSpan.Parse(Regex.Match(screen, @"(\d+:\d\d) Parked at home").Groups[1].Value);
+                Assert.InRange((now.TimeOfDay - parked).TotalMinutes, 0, 10);
             }
         }
 
         [Fact]
         public void TrackingServerStopped_TheAppGoesOn_TheMapKeepsItsPin_TheLoginWarns()
         {
-            using (var phone = Connected(null, ("NAVI_SERVER", "off")))
+            // Logged in before: the kept token makes the map ask the stopped server for its track.
+            var folder = SavedData.Folder(("Real bike", DeviceData.Imei, "A1B2", "MM350"));
+            using (var phone = Connected(folder))
             {
                 OpenLogin(phone);
+                Register(phone, "rider", "secret");
+                phone.WaitFor("Logged in as <rider>");
+                phone.Quit();
+            }
+            using (var phone = Connected(folder, ("NAVI_SERVER", "off")))
+            {
+                OpenLogin(phone);
+                phone.Tap("Log out");
+                phone.WaitFor("ALERT Do you want to log out?");
+                phone.Send("yes");
                 Register(phone, "rider", "secret");
                 phone.WaitForOutput("TOAST Error: Error: Could not connect to the server");
                 phone.Tap("Ready");
