@@ -60,7 +60,7 @@ namespace MagnuM
             IVisualStyleService visualStyleSettings = DependencyService.Get<IVisualStyleService>();
             // Order matters: the first argument is the false color, so focused maps to true and
             // gets AlarmDetailFocusedInputTextColor.
-            var colorConverter = new BoolToColorConverter(visualStyleSettings.AlarmDetailFocusedInputTextColor, visualStyleSettings.AlarmDetailInputTextColor);
+            var colorConverter = new BoolToColorConverter(visualStyleSettings.AlarmDetailInputTextColor, visualStyleSettings.AlarmDetailFocusedInputTextColor);
 
             BackgroundColor = visualStyleSettings.MainBackgroundColor;
             // Top padding of 20 only on iOS to clear the status bar; Android and Windows Phone get

@@ -80,7 +80,7 @@ namespace MagnuM
                     }
                 case EMotoCommands.ProtectionOff:
                     {
-                        m_system.ConnectionState = EAlarmSystemConnectionState.Disconected;
+                        m_system.ConnectionState = EAlarmSystemConnectionState.Connected;
                         if (m_system.StateIs<EMotoState>(EMotoState.Protection))
                             m_system.StateOff<EMotoState>(EMotoState.Protection);
                         break;

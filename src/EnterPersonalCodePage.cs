@@ -213,9 +213,10 @@ namespace MagnuM
         public event BackButtonPressed BackButtonPressedEvent;
         protected override bool OnBackButtonPressed()
         {
-            // This raises the event without a null check, so a page with no subscriber to
-            // BackButtonPressedEvent will throw on the hardware back button.
-            BackButtonPressedEvent(this);
+            if (BackButtonPressedEvent != null)
+            {
+                BackButtonPressedEvent(this);
+            }
             return base.OnBackButtonPressed();
         }
 

@@ -78,7 +78,8 @@ namespace MagnuM
 
                     m_systemPosition.Label = curSys.Info.Name + " - " + curSys.LastPoint.Date.ToString();
                     m_systemPosition.Position = position;
-                    Pins.Add(m_systemPosition);
+                    if (!Pins.Contains(m_systemPosition))
+                        Pins.Add(m_systemPosition);
 
                     // A radius of 0.3 miles is about 480 m around the reported point.
                     MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMiles(0.3)));

@@ -297,6 +297,7 @@ namespace MagnuM
                     m_sys.Info.PersonalCode = string.Empty;
                     m_dataTranfer.Disconnect();
                     State = EProtocolState.WrongCode;
+                    DoCallback(EProtocolConnectionState.WrongCode);
 
                     AppTrace.Debug("SECURE");
                     break;

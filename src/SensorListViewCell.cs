@@ -85,7 +85,7 @@ namespace MagnuM
         }
 
         /// <summary>
-        /// Tapping anywhere on the row flips IsEnabled on the bound item.
+        /// Tapping anywhere on the row flips IsEnabled on the bound item, if its state can change.
         /// </summary>
         protected override void OnTapped()
         {
@@ -93,7 +93,7 @@ namespace MagnuM
 
             var bindingContext = BindingContext as BaseSensorItem;
 
-            if (bindingContext != null)
+            if (bindingContext != null && bindingContext.CanChangeEnabledState)
             {
                 bindingContext.IsEnabled = !bindingContext.IsEnabled;
             }

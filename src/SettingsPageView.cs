@@ -119,8 +119,8 @@ namespace MagnuM
 			grid.Children.Add (appBtn, 1, 2);
 
 			Children.Add(grid);
-			// The 20-unit top inset applies only on iOS and keeps the grid below the status bar.
-			Padding = new Thickness (0, Device.OnPlatform(20, 0, 0), 0, 0);
+			// The page gives the iOS status-bar inset; the grid adds none of its own.
+			Padding = new Thickness (0);
 		}
 	}
 

@@ -20,7 +20,7 @@ namespace MagnuM
             {
                 // A point and a comma both act as the separator, so "3,25" gives 3 + 25/100 =
                 // 3.25.
-                string[] parts = value.Split(new char[] { '.', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] parts = value.Split(new char[] { '.', ',' }, StringSplitOptions.None);
                 if (parts.Length > 0)
                 {
                     int i = 0;

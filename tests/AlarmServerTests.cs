@@ -55,6 +55,18 @@ namespace MagnuM.Tests
         }
 
         [Fact]
+        public void ABalanceWithoutItsIntegerPart_ShowsItsFraction()
+        {
+            using (var phone = StartPhone(new DeviceData { Balance = ".50" }))
+            {
+                phone.Tap("Real bike");
+                EnterCode(phone, "1234");
+                // The battery level comes after the balance.
+                Assert.Contains("Balance 0.5\n", phone.WaitFor("==== MainManipulationPage", "Battery 25%"));
+            }
+        }
+
+        [Fact]
         public void StateLetters_ShowAsTheirIcons()
         {
             using (var phone = StartPhone(new DeviceData { State = "fSBDPIDIPIHO2" }))

@@ -204,6 +204,7 @@ namespace MagnuM.Tests
         public string SecretCode = "A1B2";
         public string PersonalCode = "1234";
         public string State = "FO1";
+        public string Balance = "42.50";
         public string VIn = "3.78";
         public string Latitude = "48.464717";
         public string Longitude = "35.046183";
@@ -216,7 +217,7 @@ namespace MagnuM.Tests
         {
             var path = Path.Combine(Directory.CreateTempSubdirectory("alarmdevice-").FullName, "device.json");
             File.WriteAllText(path, "{\"Imei\":\"" + Imei + "\",\"SecretCode\":\"" + SecretCode + "\",\"PersonalCode\":\"" + PersonalCode +
-                "\",\"State\":\"" + State + "\",\"GsmRssi\":\"7\",\"GpsSats\":\"9\",\"Balance\":\"42.50\",\"VIn\":\"" + VIn +
+                "\",\"State\":\"" + State + "\",\"GsmRssi\":\"7\",\"GpsSats\":\"9\",\"Balance\":\"" + Balance + "\",\"VIn\":\"" + VIn +
                 "\",\"VOut\":\"12.6\",\"Latitude\":\"" + Latitude + "\",\"Longitude\":\"" + Longitude + "\",\"Sensors\":\"" + Sensors +
                 "\",\"SensorLevels\":{\"SENS_SHOCK_W\":\"12\",\"SENS_SHOCK_M\":\"20\",\"SENS_TILT_W\":\"10\",\"SENS_TILT_M\":\"30\",\"DISTANCE\":\"500\"}" +
                 ",\"Phones\":[" + string.Join(",", Phones.Select(p => "\"" + p + "\"")) + "],\"History\":[" + string.Join(",", History) + "]}");
