@@ -10,7 +10,7 @@ namespace MagnuM
 	public class NaviLoginPage : ContentPage
 	{
 		INaviService m_navi;
-		IAlarmSystemsManager m_sys;
+		IAlarmSystemsManager m_manager;
 
 		Entry loginEntry;
 		Entry passwordEntry;
@@ -28,12 +28,12 @@ namespace MagnuM
 
 			m_navi = DependencyService.Get<INaviService>();
 			m_storage = DependencyService.Get<IStorage>();
-			m_sys = DependencyService.Get<IAlarmSystemsManager>();
+			m_manager = DependencyService.Get<IAlarmSystemsManager>();
 
 
 			// The loaded value is never read below; the signed-in state comes from the connected
 			// alarm system's UserNavi instead.
-			var User = m_storage.LoadValue<UserNavi>("Navi User");
+			var User = m_storage.LoadValue<UserNavi>(NaviService.NaviUserKey);
 
 			bool canceled = false;
 
@@ -162,7 +162,7 @@ namespace MagnuM
 
 			// An empty or null Login on the connected system's UserNavi means no account is signed
 			// in; any other value shows the signed-in view.
-			if (String.IsNullOrEmpty(m_sys.ConnectedAlarmSystem.UserNavi.Login))
+			if (String.IsNullOrEmpty(m_manager.ConnectedAlarmSystem.UserNavi.Login))
 			{
 				isLoged = false;
 			}
@@ -264,11 +264,11 @@ namespace MagnuM
 				// The service call is not awaited, so the local account is cleared and saved
 				// without waiting for the server.
 				m_navi.LogOutAsync();
-				m_sys.ConnectedAlarmSystem.UserNavi.Login = string.Empty;
-				m_sys.ConnectedAlarmSystem.UserNavi.AccesTocken = string.Empty;
+				m_manager.ConnectedAlarmSystem.UserNavi.Login = string.Empty;
+				m_manager.ConnectedAlarmSystem.UserNavi.AccesTocken = string.Empty;
 				// Saving under "Navi User", the key read in the constructor, keeps the cleared
 				// login and token across restarts.
-				await m_storage.SaveValueAsync<UserNavi>(m_sys.ConnectedAlarmSystem.UserNavi, "Navi User");
+				await m_storage.SaveValueAsync<UserNavi>(m_manager.ConnectedAlarmSystem.UserNavi, NaviService.NaviUserKey);
 				isLoged = false;
 				UpdateUI();
 			}
@@ -293,7 +293,7 @@ namespace MagnuM
 
 				// Shows the stored login between angle brackets, e.g. a login of "ivan" gives the
 				// NameConected text followed by "<ivan>".
-				loginLabel.Text = AppResources.NameConected + "<" + m_sys.ConnectedAlarmSystem.UserNavi.Login + ">";
+				loginLabel.Text = AppResources.NameConected + "<" + m_manager.ConnectedAlarmSystem.UserNavi.Login + ">";
 			}
 			else
 			{
