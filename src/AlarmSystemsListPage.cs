@@ -339,10 +339,10 @@ namespace MagnuM
 		{
 			var permissions = DependencyService.Get<Plugin.Permissions.Abstractions.IPermissions>();
 			const Plugin.Permissions.Abstractions.Permission permission = Plugin.Permissions.Abstractions.Permission.Location;
-			var message = await permissions.CheckPermissionStatusAsync(permission);
+			var status = await permissions.CheckPermissionStatusAsync(permission);
 			// Connecting needs location permission; if the request is refused the connection is
 			// not started.
-			if (message != Plugin.Permissions.Abstractions.PermissionStatus.Granted)
+			if (status != Plugin.Permissions.Abstractions.PermissionStatus.Granted)
 			{
 				var dictionary = await permissions.RequestPermissionsAsync(permission);
 				if (dictionary[permission] != Plugin.Permissions.Abstractions.PermissionStatus.Granted)

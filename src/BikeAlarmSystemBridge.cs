@@ -43,13 +43,13 @@ namespace MagnuM
 				if (res.State == ENOpResultState.Succes)
 				{
 					GpsPoint last = new GpsPoint();
-					TrackerInfo navi = res.Result;
-					last.SetInfo(navi.Dynamic);
+					TrackerInfo info = res.Result;
+					last.SetInfo(info.Dynamic);
 					m_system.LastPoint = last;
 
-					if (navi.Dynamic.ContainsKey("lastping"))
+					if (info.Dynamic.ContainsKey("lastping"))
 					{
-						double s = Double.Parse(navi.Dynamic["lastping"]);
+						double s = Double.Parse(info.Dynamic["lastping"]);
 						m_system.LastUpdate = DateTimeExtensions.UnixToDateTime(s);
 					}
 				}

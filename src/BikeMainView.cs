@@ -179,7 +179,7 @@ namespace MagnuM
 				}
 			};
 
-			var floatingActionButton = new MainButtons();
+			var buttons = new MainButtons();
 
 			// Every top row is sized from the parent's width, not its height, so the header keeps
 			// its proportions when the screen height changes. With Width 360 this row is 45 high.
@@ -205,7 +205,7 @@ namespace MagnuM
 				Constraint.Constant(0), Constraint.RelativeToParent(l => l.Height - l.Width * 0.69 - l.Width / 10),
 				Constraint.RelativeToParent(l => l.Width), Constraint.RelativeToParent(l => l.Width / 10));
 
-			Children.Add(floatingActionButton, 
+			Children.Add(buttons, 
 				Constraint.Constant(0), Constraint.RelativeToParent(l => l.Height - l.Width * 0.69),
 				Constraint.RelativeToParent(l => l.Width), Constraint.RelativeToParent(l => l.Width * 0.69));
 		}

@@ -54,9 +54,9 @@ namespace MagnuM
         {
             await Task.Delay(600);
 
-            var commamd = (EBikeCommands)command;
+            var cmd = (EBikeCommands)command;
 
-            switch (commamd)
+            switch (cmd)
             {
                 case EBikeCommands.SetModeBeacon:
                     m_system.StateOff(EBikeState.PowerOff);
@@ -87,8 +87,8 @@ namespace MagnuM
                     break;
 
                 case EBikeCommands.LogOut:
-                    var ss = DependencyService.Get<IAlarmSystemsManager>();
-                    ss.BeginDisconnect();
+                    var manager = DependencyService.Get<IAlarmSystemsManager>();
+                    manager.BeginDisconnect();
                     break;
 
                 case EBikeCommands.GoToMap:

@@ -50,10 +50,10 @@ namespace MagnuM
 
             if (!alarmSystemsManager.ConnectedAlarmSystem.Info.IsDemo)
             {
-                var syskey = alarmSystemsManager.ConnectedAlarmSystem.Info.SystemId;
+                var systemId = alarmSystemsManager.ConnectedAlarmSystem.Info.SystemId;
 
 
-                var bytes = Encoding.UTF8.GetBytes(syskey);
+                var bytes = Encoding.UTF8.GetBytes(systemId);
                 skey = Convert.ToBase64String(bytes); 
             }
 
@@ -358,7 +358,7 @@ namespace MagnuM
         {
             base.OnAppearing();
 
-            var pc = DependencyService.Get<INaviService>();
+            var naviService = DependencyService.Get<INaviService>();
             var am = DependencyService.Get<IAlarmSystemsManager>();
 
             // Demo systems have no skey, so no request is made for them.
@@ -367,7 +367,7 @@ namespace MagnuM
                 return;
             }
 
-            var result = await pc.GetTrackerEventAsync(skey);
+            var result = await naviService.GetTrackerEventAsync(skey);
             if (result.State == ENOpResultState.Succes && am.ConnectedAlarmSystem != null)
             {
                 am.ConnectedAlarmSystem.Events.Clear();

@@ -453,8 +453,8 @@ namespace MagnuM
                 var systemModel = m_getModel();
                 if (systemModel == EAlarmSystemModel.MM350)
                 {
-                    var values = (EMotoCommands)value;
-                    switch (values.ToString())
+                    var command = (EMotoCommands)value;
+                    switch (command.ToString())
                     {
                         case "ProtectionOn":
                             str = AppResources.ProtectionOn;
@@ -482,7 +482,7 @@ namespace MagnuM
                             str = AppResources.AddChannel2;
                             break;
                         default:
-                            str = values.ToString();
+                            str = command.ToString();
                             break;
                     }
                 }
@@ -520,8 +520,8 @@ namespace MagnuM
                 var systemModel = m_getModel();
                 if (systemModel == EAlarmSystemModel.MM350)
                 {
-                    var values = (EMotoCommands)value;
-                    switch (values.ToString())
+                    var command = (EMotoCommands)value;
+                    switch (command.ToString())
                     {
                         case "AlarmOn":
                         case "AdditionalChannel_1_on":
@@ -543,8 +543,8 @@ namespace MagnuM
                 }
                 else if (systemModel == EAlarmSystemModel.MB250)
                 {
-                    var values = (EBikeCommands)value;
-                    switch (values.ToString())
+                    var command = (EBikeCommands)value;
+                    switch (command.ToString())
                     {
                         case "SetModeProtection":
                         case "SetModeBeacon":

@@ -112,14 +112,14 @@ namespace MagnuM
 
         private async Task ConnectToNaviAsync()
         {
-            var phone = m_system.Info.SystemId;
-            var login_bin = Encoding.UTF8.GetBytes(phone);
+            var systemId = m_system.Info.SystemId;
+            var login_bin = Encoding.UTF8.GetBytes(systemId);
             var login_base64 = Convert.ToBase64String(login_bin);
             var   pass_base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(m_system.Info.SecretCode));
 
             m_navi = DependencyService.Get<INaviService>(DependencyFetchTarget.NewInstance);
 
-            var loginResult = await m_navi.LoginOrRegistrationAsync(phone, pass_base64);
+            var loginResult = await m_navi.LoginOrRegistrationAsync(systemId, pass_base64);
             if (loginResult.State != ENOpResultState.Succes)
                 return;
 

@@ -69,8 +69,8 @@ namespace MagnuM
 					}
 				};
 
-			var upperBar = new GsmLevelView();
-			upperBar.SetBinding(GsmLevelView.GsmLevelProperty, "GsmLevel");
+			var gsmLevel = new GsmLevelView();
+			gsmLevel.SetBinding(GsmLevelView.GsmLevelProperty, "GsmLevel");
 
 			var gpsLevel = new GpsLevelView();
 			gpsLevel.SetBinding(GpsLevelView.GpsLevelProperty, "GpsLevel");
@@ -83,7 +83,7 @@ namespace MagnuM
 
 				Children =
 					{
-						upperBar, gpsLevel,
+						gsmLevel, gpsLevel,
 
 						new StackLayout
 						{

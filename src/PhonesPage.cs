@@ -48,7 +48,7 @@ namespace MagnuM
                         }
             };
 
-			var systemsListView = new ExtendedListView
+			var phonesListView = new ExtendedListView
 			{
 				IsSelectable = false,
 				SeparatorVisibility = SeparatorVisibility.None
@@ -57,18 +57,18 @@ namespace MagnuM
 			var headerTemplate = new DataTemplate(typeof(ListGroupHeaderCell));
 			// Group keys are EPhoneGroupType values; the header shows their localized name.
 			headerTemplate.SetBinding(ListGroupHeaderCell.TextProperty, new Binding("Key", converter: new PhoneGroupTypeToTextConverter()));
-			systemsListView.GroupHeaderTemplate = headerTemplate;
-			systemsListView.IsGroupingEnabled = true;
+			phonesListView.GroupHeaderTemplate = headerTemplate;
+			phonesListView.IsGroupingEnabled = true;
 
 			var itemTemplate = new DataTemplate(typeof(PhonesListViewCell));
-			systemsListView.ItemTemplate = itemTemplate;
+			phonesListView.ItemTemplate = itemTemplate;
 
 			// Groups appear in the order of the first phone of each type in Phones, not in enum
 			// order; a type with no phones gets no header.
-			var result = manager.ConnectedAlarmSystem.Phones.GroupBy(item => item.GroupType, (type, items) => new ListViewGroup<EPhoneGroupType, BasePhoneItem>(type, items)).ToList();
+			var groups = manager.ConnectedAlarmSystem.Phones.GroupBy(item => item.GroupType, (type, items) => new ListViewGroup<EPhoneGroupType, BasePhoneItem>(type, items)).ToList();
 			// The list holds the same phone item objects, so edits in the cells change
 			// ConnectedAlarmSystem.Phones directly.
-			systemsListView.ItemsSource = new ObservableCollection<ListViewGroup<EPhoneGroupType, BasePhoneItem>>(result);
+			phonesListView.ItemsSource = new ObservableCollection<ListViewGroup<EPhoneGroupType, BasePhoneItem>>(groups);
 
 			var mainLayout = new StackLayout
 			{
@@ -78,7 +78,7 @@ namespace MagnuM
 				Children = 
 				{
 					topView,
-					systemsListView
+					phonesListView
 				}
 			};
 

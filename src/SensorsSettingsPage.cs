@@ -226,16 +226,16 @@ namespace MagnuM
             // the pop-up opens.
             sensorSlider.SetBinding( Slider.ValueProperty, "Level", BindingMode.TwoWay );
 
-            var minData = string.Empty + sensor.Maximum + sensor.Unit;
-            var maxData = string.Empty + sensor.Minimum + sensor.Unit;
+            var maxData = string.Empty + sensor.Maximum + sensor.Unit;
+            var minData = string.Empty + sensor.Minimum + sensor.Unit;
 
             // For Moving sensors, one end label multiplies the minimum by 1000 and appends "m".
             // For example, a Minimum of 0.5 is shown as "500m", while the other end keeps
             // sensor.Unit.
             if (sensor.GroupType == ESensorGroupType.Moving)
             {
-                minData = string.Empty + sensor.Maximum + sensor.Unit;
-                maxData = string.Empty + sensor.Minimum * 1000 + "m";
+                maxData = string.Empty + sensor.Maximum + sensor.Unit;
+                minData = string.Empty + sensor.Minimum * 1000 + "m";
             }
 
             var levelLabel = new Label
@@ -259,7 +259,7 @@ namespace MagnuM
                         BackgroundColor = Color.Transparent,
                         FontFamily = visualStyleService.FontFamily,
                         TextColor = visualStyleService.ToolbarTextColor,
-                        Text = maxData,
+                        Text = minData,
                     },
                     new BoxView
                     {
@@ -277,7 +277,7 @@ namespace MagnuM
                         BackgroundColor = Color.Transparent,
                         FontFamily = visualStyleService.FontFamily,
                         TextColor = visualStyleService.ToolbarTextColor,
-                        Text = minData,
+                        Text = maxData,
                     },
                 }
             };

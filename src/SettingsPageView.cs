@@ -61,8 +61,8 @@ namespace MagnuM
 			logoutBtn.UpdateInfo("settings_logOut", AppResources.SettingsLogOutBtn);
 			// Logout only starts the disconnect here and does not use the modal guard.
 			logoutBtn.Clicked += delegate(object sender, EventArgs e) {
-				var sensorsManager = DependencyService.Get<IAlarmSystemsManager>();
-				sensorsManager.BeginDisconnect();
+				var manager = DependencyService.Get<IAlarmSystemsManager>();
+				manager.BeginDisconnect();
 			};
 			grid.Children.Add(logoutBtn, 1, 0);
 
