@@ -374,12 +374,12 @@ namespace MagnuM
 		Label m_lastUpdate = new Label();
 
 		AlarmStateIndicatorView m_engineState = new AlarmStateIndicatorView(0);
-		AlarmStateIndicatorView m_alarmState = new AlarmStateIndicatorView(4);
-		AlarmStateIndicatorView m_serviceModeState = new AlarmStateIndicatorView(8);
+		AlarmStateIndicatorView m_alarmState = new AlarmStateIndicatorView((ulong)EMotoState.Alarm);
+		AlarmStateIndicatorView m_serviceModeState = new AlarmStateIndicatorView((ulong)EMotoState.ServiceMode);
 		AlarmStateIndicatorView m_protectionState = new AlarmStateIndicatorView(0);
-		AlarmStateIndicatorView m_addChan1State = new AlarmStateIndicatorView(128);
-		AlarmStateIndicatorView m_addChan2State = new AlarmStateIndicatorView(256);
-		AlarmStateIndicatorView m_ahjState = new AlarmStateIndicatorView(64);
+		AlarmStateIndicatorView m_addChan1State = new AlarmStateIndicatorView((ulong)EMotoState.AdditionalChannel_1);
+		AlarmStateIndicatorView m_addChan2State = new AlarmStateIndicatorView((ulong)EMotoState.AdditionalChannel_2);
+		AlarmStateIndicatorView m_ahjState = new AlarmStateIndicatorView((ulong)EMotoState.Ahj);
 		AlarmStateIndicatorView m_kofrState_1 = new AlarmStateIndicatorView(0);
 		AlarmStateIndicatorView m_kofrState_2 = new AlarmStateIndicatorView(0);
 		AlarmStateIndicatorView m_supportState = new AlarmStateIndicatorView(0);
