@@ -62,7 +62,7 @@ namespace MagnuM
 
 			MessagingCenter.Subscribe<Object, ShowWarningInfoMessage> (this, ShowWarningInfoMessage.Name, async (sender, mess) => {
 				var notificator = DependencyService.Get<IToastNotificator>(); 
-				bool tapped = await notificator.Notify(ToastNotificationType.Error, mess.Title, mess.Description, TimeSpan.FromSeconds(4));
+				await notificator.Notify(ToastNotificationType.Error, mess.Title, mess.Description, TimeSpan.FromSeconds(4));
 			});
 		}
 

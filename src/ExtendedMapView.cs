@@ -189,13 +189,12 @@ namespace MagnuM
             if (string.IsNullOrEmpty(skey))
                 return;
             var naviService = DependencyService.Get<INaviService>();
-            IList<GpsPoint> track = new List<GpsPoint>();
             NOpResult<List<GpsPoint>> res = await naviService.GetGeoInfoAsync(skey, from, to);//получаем координаты трека
             if (res == null)
                 return;
             if (res.State != ENOpResultState.Succes)
                 return;
-            track = GpsPointsFilter.RemoveZeroPoints(res.Result);
+            IList<GpsPoint> track = GpsPointsFilter.RemoveZeroPoints(res.Result);
             // Set to null first because listPosition is the same instance each time; without it
             // setting GeoData would not count as a change.
             GeoData = null;

@@ -18,11 +18,9 @@ namespace MagnuM
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var type = string.Empty;
-
             // Fallback title is the enum member name; members without a case below keep it. A
             // value outside the enum gives null here.
-            type = Enum.GetName(typeof(EHistoryType), value);
+            var title = Enum.GetName(typeof(EHistoryType), value);
 
             // The cast throws if value is null or not an EHistoryType, so bindings must supply the
             // enum itself.
@@ -30,98 +28,98 @@ namespace MagnuM
             {
                 case EHistoryType.Kick:
                     {
-                        type = AppResources.KickSensor;
+                        title = AppResources.KickSensor;
                         break;
                     }
                 case EHistoryType.Skew:
                     {
-                        type = AppResources.TiltSensor;
+                        title = AppResources.TiltSensor;
                         break;
                     }
                 case EHistoryType.Movement:
                     {
-                        type = AppResources.MovementSensor;
+                        title = AppResources.MovementSensor;
                         break;
                     }
                 case EHistoryType.Move:
                     {
-                        type = AppResources.MovingSensor;
+                        title = AppResources.MovingSensor;
                         break;
                     }
                 case EHistoryType.Cofr_1:
                     {
-                        type = AppResources.Cofr_1;
+                        title = AppResources.Cofr_1;
                         break;
                     }
                 case EHistoryType.Cofr_2:
                     {
-                        type = AppResources.Cofr_2;
+                        title = AppResources.Cofr_2;
                         break;
                     }
                 case EHistoryType.Step:
                     {
-                        type = AppResources.SensorStep;
+                        title = AppResources.SensorStep;
                         break;
                     }
                 case EHistoryType.Ignition:
                     {
-                        type = AppResources.Ignition;
+                        title = AppResources.Ignition;
                         break;
                     }
                 case EHistoryType.AccOff:
                     {
-                        type = AppResources.AccOff;
+                        title = AppResources.AccOff;
                         break;
                     }
                 case EHistoryType.GSMproblem:
                     {
-                        type = AppResources.GSMProblems;
+                        title = AppResources.GSMProblems;
                         break;
                     }
                 case EHistoryType.ProtectionOff:
                     {
-                        type = AppResources.ProtectionOff;
+                        title = AppResources.ProtectionOff;
                         break;
                     }
                 case EHistoryType.AlarmDistantion:
                     {
-                        type = AppResources.AlarmDistantion;
+                        title = AppResources.AlarmDistantion;
                         break;
                     }
                 case EHistoryType.Ahj:
                     {
-                        type = AppResources.SensorAhj;
+                        title = AppResources.SensorAhj;
                         break;
                     }
                 case EHistoryType.PositionChanged:
                     {
-                        type = AppResources.PositionChanged;
+                        title = AppResources.PositionChanged;
                         break;
                     }
                 case EHistoryType.AccLow:
                     {
-                        type = AppResources.AccLow;
+                        title = AppResources.AccLow;
                         break;
                     }
                 case EHistoryType.AccOn:
                     {
-                        type = AppResources.AccOn;
+                        title = AppResources.AccOn;
                         break;
                     }
                 case EHistoryType.Code:
                     {
-                        type = AppResources.Code;
+                        title = AppResources.Code;
                         break;
                     }
                 case EHistoryType.Brake:
                     {
-                        type = AppResources.Brake;
+                        title = AppResources.Brake;
                         break;
                     }
             }
 
             // The result is returned as a string even though the method is typed as object.
-            return type;
+            return title;
         }
 
         /// <summary>

@@ -406,7 +406,6 @@ namespace MagnuM
 
             public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
             {
-                string str = string.Empty;
                 var systemModel = m_getModel();
                 Type enumType;
                 if (systemModel == EAlarmSystemModel.MM350)
@@ -423,8 +422,7 @@ namespace MagnuM
                 }
                 // If the value is not a defined member of the chosen enum, GetName yields null,
                 // and the result is just "command_".
-                str = "command_" + Enum.GetName(enumType, value);
-                return str;
+                return "command_" + Enum.GetName(enumType, value);
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

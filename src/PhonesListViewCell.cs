@@ -114,14 +114,10 @@ namespace MagnuM
 				
                 var eType = value.To<BasePhoneItem>().GroupType;
 
-                var source = string.Empty;
-
                 // The drawable name is built from group and priority, e.g. group AdminNumber with
                 // priority 1 gives "phoneGroup_AdminNumber_1", so each group and priority pair
                 // needs a matching image resource.
-                source = "phoneGroup_" + Enum.GetName(typeof(EPhoneGroupType), eType) +  "_" + value.To<BasePhoneItem>().Priority;
-
-                return source;
+                return "phoneGroup_" + Enum.GetName(typeof(EPhoneGroupType), eType) +  "_" + value.To<BasePhoneItem>().Priority;
 			}
 
 			public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -77,9 +77,7 @@ namespace MagnuM
                 tsc.SetResult(EProtocolConnectionState.ConnectionTimeout);
             }
 
-            var result = await tsc.Task;
-
-            return result;
+            return await tsc.Task;
         }
 
         public void Disconnect()
@@ -225,9 +223,7 @@ namespace MagnuM
                     break;
             }
 
-            var result = $"{command}={parameters}";
-
-            return result;
+            return $"{command}={parameters}";
         }
 
         #endregion IProtocol implementation
@@ -480,7 +476,6 @@ namespace MagnuM
 
         void ParseV_INMessage(string param)
         {
-            var binValue = param.ToDouble();
             var ex = param.ToDouble() * 100;
             if (ex <= 370)
             {
@@ -505,8 +500,7 @@ namespace MagnuM
 
         void ParseGPS_TSMessage(string param)
         {
-            long d = 0L;
-            d = long.Parse(param);
+            long d = long.Parse(param);
             var point = m_sys.LastPoint;
             m_sys.LastPoint = new GpsPoint();
             point.Date = new DateTime(1970, 1, 1).AddSeconds(d);
@@ -515,8 +509,7 @@ namespace MagnuM
 
         void ParseV_OutMessage(string voutStr)
         {
-            double v_out = voutStr.ToDouble();
-            m_sys.BatteryVoltage = (float)v_out;
+            m_sys.BatteryVoltage = (float)voutStr.ToDouble();
         }
 
         void ParseVOutMessage(string voutStr)
@@ -738,7 +731,7 @@ namespace MagnuM
 
             // generic status
             Func<int, int, int, bool, int> stCalc = delegate (int value, int start, int stop, bool _slave) {
-                int t2 = (int)(((double)((double)(value - start) * (double)100) / (double)(stop - start)) + (double)0.5);
+                int t2 = (int)((double)(value - start) * 100 / (stop - start) + 0.5);
                 if (_slave)
                 {
                     t2 = Math.Max(Math.Min(t2, 100), 10);
@@ -918,9 +911,7 @@ namespace MagnuM
                             historyType = EHistoryType.Brake;
                             break;
                     }
-                    var destIndex = -1;
-
-                    destIndex = 16 - 1 - ((i / 2) - currentIndex);
+                    var destIndex = 16 - 1 - ((i / 2) - currentIndex);
 
                     if (destIndex < 0)
                         destIndex += 16;

@@ -54,7 +54,7 @@ namespace MagnuM
             tapGesture.Tapped += (sender, e) => { 
                 // Editing is only requested while the sensor is on; taps on a disabled sensor's
                 // level are ignored.
-                if (BindingContext is BaseSensorItem && (BindingContext as BaseSensorItem).To<BaseSensorItem>().IsEnabled)
+                if (BindingContext is BaseSensorItem && (BindingContext as BaseSensorItem).IsEnabled)
                 {
                     // The cell sends itself as the sender; subscribers receive the sensor item
                     // inside the message.
