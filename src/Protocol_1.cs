@@ -516,25 +516,25 @@ namespace MagnuM
         {
             string[] li = voutStr.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            double num = 0.0;
-            if (!ValueConverter.TryConvertStringToDouble(li[0], ref num))
-                num = 0;
+            double high = 0.0;
+            if (!ValueConverter.TryConvertStringToDouble(li[0], ref high))
+                high = 0;
 
-            if (num < 0)
-                num += 256;
+            if (high < 0)
+                high += 256;
 
-            double num2 = 0.0;
-            if (!ValueConverter.TryConvertStringToDouble(li[1], ref num2))
-                num2 = 0;
+            double low = 0.0;
+            if (!ValueConverter.TryConvertStringToDouble(li[1], ref low))
+                low = 0;
 
-            if (num2 < 0)
-                num2 += 256;
+            if (low < 0)
+                low += 256;
 
-            double value4 = ((num * 1) + (num2 / 256) - 1) * 3.0 / 256 / 8.2 * 90.2;
-            if (value4 < 0)
-                value4 = 0;
+            double voltage = ((high * 1) + (low / 256) - 1) * 3.0 / 256 / 8.2 * 90.2;
+            if (voltage < 0)
+                voltage = 0;
 
-            m_sys.BatteryVoltage = (float)value4;
+            m_sys.BatteryVoltage = (float)voltage;
         }
 
         void ParseStartFailMessage(string startFail)
